@@ -217,7 +217,7 @@ namespace UpdSdk
 		/// </summary>
 		public static bool GetDriverFormat(string printer, ref UpdDriverFormat df)
 		{
-			string folder = PrintData.GetDriverFolder(printer);
+			PrintData.GetDriverFolder(printer);
 			string buf, data;
 			string ini_file = @global.INIFILE_NAME;
 			int  index, i, slen;
@@ -340,7 +340,7 @@ namespace UpdSdk
 		/// </summary>
 		public static bool GetMacroData(string printer, int func, ref int num, ref int[] data)
 		{
-			string folder = PrintData.GetDriverFolder(printer);
+			PrintData.GetDriverFolder(printer);
 			string buf, str;
 			string ini_file = @global.INIFILE_NAME;
 			char set;
@@ -441,7 +441,7 @@ namespace UpdSdk
 		/// </summary>
 		private static bool SetAllData(string printer)
 		{
-			string folder = PrintData.GetDriverFolder(printer);
+			PrintData.GetDriverFolder(printer);
 			string ini_file = global.INIFILE_NAME;
 			int i;
 
