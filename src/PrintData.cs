@@ -31,7 +31,7 @@ namespace UpdSdk
             prndef.pDevMode = IntPtr.Zero;
             // This access mask is also used when opening printers elsewhere in this class, so the
             // same rights are needed everywhere.
-            prndef.DesiredAccess = 0x000F000C;
+            prndef.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
             if (!DllWrapper.OpenPrinter(printerName, out hPrinter, ref prndef))
                 throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
 
@@ -172,7 +172,7 @@ namespace UpdSdk
             DllWrapper.PRINTER_DEFAULTS pD;
             pD.pDatatype = IntPtr.Zero;
             pD.pDevMode = IntPtr.Zero;
-            pD.DesiredAccess = 0x000F000C;
+            pD.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
 
 
             DllWrapper.OpenPrinter(printer, out PrinterHandle, ref pD);
@@ -212,7 +212,7 @@ namespace UpdSdk
             DllWrapper.PRINTER_DEFAULTS prndef = new DllWrapper.PRINTER_DEFAULTS();
             prndef.pDatatype = IntPtr.Zero;
             prndef.pDevMode = IntPtr.Zero;
-            prndef.DesiredAccess = 0x000F000C;
+            prndef.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
 
             di.pDocName = "VELNERIX RAW Document";
             di.pDataType = "RAW";
@@ -282,13 +282,11 @@ namespace UpdSdk
         /// <returns></returns>
         public static bool SendStringToPrinter(string szPrinterName, string szString)
         {
-            // The string is sent as UTF-16, two bytes per character, so "AB" becomes 4 bytes. The
-            // result is always true.
+            // The string is sent as UTF-16, two bytes per character, so "AB" becomes 4 bytes.
             byte[] bytAry = System.Text.UnicodeEncoding.Unicode.GetBytes(szString);
 
             // Send the converted string to the printer.
-            SendBytesToPrinter(szPrinterName, bytAry, bytAry.Length);
-            return true;
+            return SendBytesToPrinter(szPrinterName, bytAry, bytAry.Length);
         }
 
         public static bool ReadRawData(string prn_name, ref byte[] i_dat, ref int i_size)
@@ -341,20 +339,20 @@ namespace UpdSdk
         {
 
             //Get the print server where your queue lives. 
-            LocalPrintServer localPrintServer = new LocalPrintServer();
-
+            using (LocalPrintServer localPrintServer = new LocalPrintServer())
             //Get the print queue you want to cancel the job on. 
-            PrintQueue localPrintQueue = localPrintServer.GetPrintQueue(printer);
-
-            //Get the print jobs on the queue 
-            PrintJobInfoCollection localPrintJobCollection = localPrintQueue.GetPrintJobInfoCollection();
-
-            //Iterate the job collecton
-            foreach (PrintSystemJobInfo j in localPrintJobCollection)
+            using (PrintQueue localPrintQueue = localPrintServer.GetPrintQueue(printer))
             {
+                //Get the print jobs on the queue 
+                PrintJobInfoCollection localPrintJobCollection = localPrintQueue.GetPrintJobInfoCollection();
 
-                //Cancel the job
-                j.Cancel();
+                //Iterate the job collecton
+                foreach (PrintSystemJobInfo j in localPrintJobCollection)
+                {
+
+                    //Cancel the job
+                    j.Cancel();
+                }
             }
         }
         #endregion

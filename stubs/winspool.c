@@ -5,6 +5,8 @@
  *
  * A printer is the folder $WINSPOOL_DIR/<name>. <folder>/status holds the printer's Status and
  * Attributes as two integers (no file: 0 0); written documents are appended to <folder>/output.
+ * The caller is taken for a user without printer administration rights: OpenPrinterA refuses
+ * PRINTER_ACCESS_ADMINISTER (0x4), as the spooler does for such a user.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -16,17 +18,26 @@ typedef struct {
 	FILE *output;
 } PRINTER;
 
+typedef struct {
+	char *pDatatype;
+	void *pDevMode;
+	unsigned int DesiredAccess;
+} PRINTER_DEFAULTSA;
+
 /* PRINTER_INFO_2A: thirteen pointers, then eight DWORDs. */
 typedef struct {
 	void *pointers[13];
 	unsigned int Attributes, Priority, DefaultPriority, StartTime, UntilTime, Status, cJobs, AveragePPM;
 } PRINTER_INFO_2A;
 
-int OpenPrinterA(const char *name, PRINTER **handle, void *defaults)
+int OpenPrinterA(const char *name, PRINTER **handle, PRINTER_DEFAULTSA *defaults)
 {
 	const char *dir = getenv("WINSPOOL_DIR");
 	struct stat st;
-	PRINTER *p = calloc(1, sizeof(PRINTER));
+	PRINTER *p;
+	if (defaults != NULL && (defaults->DesiredAccess & 0x4))
+		return 0;
+	p = calloc(1, sizeof(PRINTER));
 	snprintf(p->folder, sizeof(p->folder), "%s/%s", dir ? dir : ".", name);
 	if (stat(p->folder, &st) != 0 || !S_ISDIR(st.st_mode)) {
 		free(p);
