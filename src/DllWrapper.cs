@@ -100,7 +100,7 @@ namespace UpdSdk
 		{
 			IntPtr hPrinter;
 			PRINTER_DEFAULTS prndef = new PRINTER_DEFAULTS();
-			prndef.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
+			prndef.DesiredAccess = int_define.PRINTER_ACCESS_USE;
 			if (!OpenPrinter(printer, out hPrinter, ref prndef))
 			{
 				return false;

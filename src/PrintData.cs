@@ -31,7 +31,7 @@ namespace UpdSdk
             prndef.pDevMode = IntPtr.Zero;
             // This access mask is also used when opening printers elsewhere in this class, so the
             // same rights are needed everywhere.
-            prndef.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
+            prndef.DesiredAccess = int_define.PRINTER_ACCESS_USE;
             if (!DllWrapper.OpenPrinter(printerName, out hPrinter, ref prndef))
                 throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
 
@@ -172,7 +172,7 @@ namespace UpdSdk
             DllWrapper.PRINTER_DEFAULTS pD;
             pD.pDatatype = IntPtr.Zero;
             pD.pDevMode = IntPtr.Zero;
-            pD.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
+            pD.DesiredAccess = int_define.PRINTER_ACCESS_USE;
 
 
             DllWrapper.OpenPrinter(printer, out PrinterHandle, ref pD);
@@ -212,7 +212,7 @@ namespace UpdSdk
             DllWrapper.PRINTER_DEFAULTS prndef = new DllWrapper.PRINTER_DEFAULTS();
             prndef.pDatatype = IntPtr.Zero;
             prndef.pDevMode = IntPtr.Zero;
-            prndef.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
+            prndef.DesiredAccess = int_define.PRINTER_ACCESS_USE;
 
             di.pDocName = "VELNERIX RAW Document";
             di.pDataType = "RAW";

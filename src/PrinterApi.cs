@@ -57,7 +57,7 @@ namespace UpdSdk
 
             defaults.pDatatype = IntPtr.Zero;
             defaults.pDevMode = IntPtr.Zero;
-            defaults.DesiredAccess = 0x00000008; // PRINTER_ACCESS_USE
+            defaults.DesiredAccess = int_define.PRINTER_ACCESS_USE;
 
             // プリンターの印刷パラメータ(デフォルト)を取得
             if (!DllWrapper.OpenPrinter(printer, out hPrinter, ref defaults))

@@ -14,6 +14,7 @@ namespace UpdSdk
         public const int PRINTER_ATTRIBUTE_WORK_OFFLINE = 0x00000400;   // プリンター動作オフライン
         public const int PRINTER_ATTRIBUTE_ENABLE_BIDI = 0x00000800; // プリンターは双 方向通信をサポート
         public const int PRINTER_ATTRIBUTE_RAW_ONLY = 0x00001000;   // プリンターは、 RAWデータ形式のドキュメントのみを受け取る
+        public const int PRINTER_ACCESS_USE = 0x00000008;   // OpenPrinterで要求するアクセス権(印刷・状態取得)
     
         /// <summary>
         /// GetPrinterStatus tests six of these bits. When several are set, the order of its tests
