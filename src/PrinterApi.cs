@@ -38,11 +38,8 @@ namespace UpdSdk
 
 		public static bool WriteRawData(string printer, byte[] pBytes, int dwCount)
 		{
-			bool result;
-
 			// RAWデータを送信 
-			result = PrintData.SendBytesToPrinter(printer, pBytes, dwCount);
-			return result;
+			return PrintData.SendBytesToPrinter(printer, pBytes, dwCount);
         }
 
         /// <summary>
@@ -78,7 +75,7 @@ namespace UpdSdk
                     throw new Exception("失敗しました。");
                 }
 
-                PtrAsStructure = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)pcbNeeded);
+                PtrAsStructure = System.Runtime.InteropServices.Marshal.AllocHGlobal(pcbNeeded);
                 int pcbNeeded2;
                 if(!DllWrapper.GetPrinter(hPrinter,
                                            DllWrapper.PRINTER_INFO_LEVEL_2,
@@ -89,15 +86,13 @@ namespace UpdSdk
                     return false;
                 }
 
-                DllWrapper.PRINTER_INFO_2 pi2 = new DllWrapper.PRINTER_INFO_2();
-                object pi2obj = System.Runtime.InteropServices.Marshal.PtrToStructure(PtrAsStructure, typeof(DllWrapper.PRINTER_INFO_2));
-                pi2 = (DllWrapper.PRINTER_INFO_2)pi2obj;
+                DllWrapper.PRINTER_INFO_2 pi2 = (DllWrapper.PRINTER_INFO_2)System.Runtime.InteropServices.Marshal.PtrToStructure(PtrAsStructure, typeof(DllWrapper.PRINTER_INFO_2));
 
                 // The offline attribute is checked first, so an offline printer reports OFFLINE
                 // whatever its status bits say.
                 if ((pi2.Attributes & int_define.PRINTER_ATTRIBUTE_WORK_OFFLINE) != 0)
                 {
-                    status = (int)define.UPD_STATUS_OFFLINE;
+                    status = define.UPD_STATUS_OFFLINE;
                 }
                 else
                 {
@@ -107,31 +102,31 @@ namespace UpdSdk
                     // OTHER_ERR, not PAPER_JAM.
                     if ((result & int_define.PRINTER_STATUS_DOOR_OPEN) != 0)
                     {
-                        status = (int)define.UPD_STATUS_DOOR_OPEN;
+                        status = define.UPD_STATUS_DOOR_OPEN;
                     }
                     else if ((result & int_define.PRINTER_STATUS_PAPER_OUT) != 0)
                     {
-                        status = (int)define.UPD_STATUS_PAPER_END;
+                        status = define.UPD_STATUS_PAPER_END;
                     }
                     else if ((result & int_define.PRINTER_STATUS_PAPER_PROBLEM) != 0)
                     {
-                        status = (int)define.UPD_STATUS_NEAR_END;
+                        status = define.UPD_STATUS_NEAR_END;
                     }
                     else if ((result & int_define.PRINTER_STATUS_OUTPUT_BIN_FULL) != 0)
                     {
-                        status = (int)define.UPD_STATUS_PAPER_FULL;
+                        status = define.UPD_STATUS_PAPER_FULL;
                     }
                     else if ((result & int_define.PRINTER_STATUS_USER_INTERVENTION) != 0)
                     {
-                        status = (int)define.UPD_STATUS_OTHER_ERR;
+                        status = define.UPD_STATUS_OTHER_ERR;
                     }
                     else if ((result & int_define.PRINTER_STATUS_PAPER_JAM) != 0)
                     {
-                        status = (int)define.UPD_STATUS_PAPER_JAM;
+                        status = define.UPD_STATUS_PAPER_JAM;
                     }
                     else
                     {
-                        status = (int)define.UPD_STATUS_NORMAL;
+                        status = define.UPD_STATUS_NORMAL;
                     }
                 }
                 return true;
@@ -219,13 +214,12 @@ namespace UpdSdk
 		{
 			PrintData.GetDriverFolder(printer);
 			string buf, data;
-			string ini_file = @global.INIFILE_NAME;
-			int  index, i, slen;
+			string ini_file = global.INIFILE_NAME;
+			int  i, slen;
 
             //ドライバ固有の情報が書き込んであるINIファイルを開く
 			using (System.IO.StreamReader sr = new System.IO.StreamReader(ini_file, System.Text.Encoding.Default))
             	{
-				index = 0;
 				while (sr.EndOfStream == false)
 				{
 					buf = sr.ReadLine();
@@ -326,7 +320,6 @@ namespace UpdSdk
 						data = buf.Substring(slen);
 						df.Mode = Int32.Parse(data);
 					}
-					index++;
 				}
 			}
 			return true;
@@ -342,23 +335,23 @@ namespace UpdSdk
 		{
 			PrintData.GetDriverFolder(printer);
 			string buf, str;
-			string ini_file = @global.INIFILE_NAME;
+			string ini_file = global.INIFILE_NAME;
 			char set;
-			int index, i, j, start, slen, cmd_num;
-			if (func == (int)define.UPD_MACRO_FEED)
+			int i, j, start, slen, cmd_num;
+			if (func == define.UPD_MACRO_FEED)
 			{
 				// Indices 14 to 17 follow the order in which SetAllData writes the macro lines.
 				cmd_num = 14;
 			}
-			else if (func == (int)define.UPD_MACRO_BACKFEED)
+			else if (func == define.UPD_MACRO_BACKFEED)
 			{
 				cmd_num = 15;
 			}
-			else if (func == (int)define.UPD_MACRO_FULLCUT)
+			else if (func == define.UPD_MACRO_FULLCUT)
 			{
 				cmd_num = 16;
 			}
-			else if (func == (int)define.UPD_MACRO_PARTIALCUT)
+			else if (func == define.UPD_MACRO_PARTIALCUT)
 			{
 				cmd_num = 17;
 			}
@@ -369,7 +362,6 @@ namespace UpdSdk
 			//ドライバ固有の情報が書き込んであるINIファイルを開く
 			using (System.IO.StreamReader sr = new System.IO.StreamReader(ini_file, System.Text.Encoding.Default))
             	{
-				index = 0;
 				while (sr.EndOfStream == false)
 				{
 					buf = sr.ReadLine();
@@ -413,7 +405,6 @@ namespace UpdSdk
 							start = slen + 1;	// ",の分飛ばす
 						}
 					}
-					index++;
 				}
 			}
 			return true;
@@ -427,10 +418,10 @@ namespace UpdSdk
 		private static bool GetAllData(string printer)
 		{
 			GetDriverFormat(printer, ref upd_api_df);
-			GetMacroData(printer, (int)define.UPD_MACRO_FEED, ref upd_api_ds_num, ref upd_api_ds_data);
-			GetMacroData(printer, (int)define.UPD_MACRO_BACKFEED, ref upd_api_de_num, ref upd_api_de_data);
-			GetMacroData(printer, (int)define.UPD_MACRO_FULLCUT, ref upd_api_js_num, ref upd_api_js_data);
-			GetMacroData(printer, (int)define.UPD_MACRO_PARTIALCUT, ref upd_api_je_num, ref upd_api_je_data);
+			GetMacroData(printer, define.UPD_MACRO_FEED, ref upd_api_ds_num, ref upd_api_ds_data);
+			GetMacroData(printer, define.UPD_MACRO_BACKFEED, ref upd_api_de_num, ref upd_api_de_data);
+			GetMacroData(printer, define.UPD_MACRO_FULLCUT, ref upd_api_js_num, ref upd_api_js_data);
+			GetMacroData(printer, define.UPD_MACRO_PARTIALCUT, ref upd_api_je_num, ref upd_api_je_data);
 			return true;
 		}
 
@@ -522,7 +513,7 @@ namespace UpdSdk
 			int i;
 
 			GetAllData(printer);
-			if (func == (int)define.UPD_MACRO_FEED)
+			if (func == define.UPD_MACRO_FEED)
 			{
 				upd_api_ds_num = num;
 				for (i = 0; i < num; i++)
@@ -530,7 +521,7 @@ namespace UpdSdk
 					upd_api_ds_data[i] = data[i];
 				}
 			}
-			else if (func == (int)define.UPD_MACRO_BACKFEED)
+			else if (func == define.UPD_MACRO_BACKFEED)
 			{
 				upd_api_de_num = num;
 				for (i = 0; i < num; i++)
@@ -538,7 +529,7 @@ namespace UpdSdk
 					upd_api_de_data[i] = data[i];
 				}
 			}
-			else if (func == (int)define.UPD_MACRO_FULLCUT)
+			else if (func == define.UPD_MACRO_FULLCUT)
 			{
 				upd_api_js_num = num;
 				for (i = 0; i < num; i++)
@@ -546,7 +537,7 @@ namespace UpdSdk
 					upd_api_js_data[i] = data[i];
 				}
 			}
-			else if (func == (int)define.UPD_MACRO_PARTIALCUT)
+			else if (func == define.UPD_MACRO_PARTIALCUT)
 			{
 				upd_api_je_num = num;
 				for (i = 0; i < num; i++)
