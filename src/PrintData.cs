@@ -41,13 +41,13 @@ namespace UpdSdk
                 int bytesNeeded;
                 // The first call passes no buffer and is only used to learn the needed size, so
                 // its failure result is ignored.
-                DllWrapper.GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out bytesNeeded);
+                DllWrapper.GetPrinter(hPrinter, DllWrapper.PRINTER_INFO_LEVEL_2, IntPtr.Zero, 0, out bytesNeeded);
                 if (bytesNeeded <= 0)
                     throw new Exception("失敗しました。");
 
                 pStructPrinter = Marshal.AllocHGlobal(bytesNeeded);
                 int bytesUsed;
-                if (!DllWrapper.GetPrinter(hPrinter, 2, pStructPrinter, bytesNeeded, out bytesUsed))
+                if (!DllWrapper.GetPrinter(hPrinter, DllWrapper.PRINTER_INFO_LEVEL_2, pStructPrinter, bytesNeeded, out bytesUsed))
                     throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
 
                 // The structure is copied out before the finally block frees the buffer, because
@@ -72,8 +72,8 @@ namespace UpdSdk
             {
                 uint attr = GetPrinterInfo(printer).Attributes;
 
-                // The printer counts as online only when bit 0x400 of the attributes is clear.
-                if ((attr & 0x400u) == 0)
+                // The printer counts as online only when the offline attribute is clear.
+                if ((attr & int_define.PRINTER_ATTRIBUTE_WORK_OFFLINE) == 0)
                 {
                     return true;
                 }
@@ -364,10 +364,10 @@ namespace UpdSdk
                 RegistryKey regKey = Registry.LocalMachine;
                 // HKLM is opened read-only. Under 32-bit processes on 64-bit Windows this path may
                 // be redirected.
-                regKey = regKey.OpenSubKey(@"software\VelnerixElec\VelnerixUtilityPrinterDriver");
+                regKey = regKey.OpenSubKey(int_define.REG_LOCATE);
                 if (regKey != null)
                 {
-                    global.InstallDir = (string)regKey.GetValue("INSTALL_DIR");
+                    global.InstallDir = (string)regKey.GetValue(int_define.INSTALL_DIR_KEY);
                     regKey.Close();
                 }
                 else
@@ -378,7 +378,7 @@ namespace UpdSdk
                 }
                 // Example: printer "P1" with the fallback dir gives
                 // C:\VelnerixDriver\P1\current_setting.ini.
-                global.INIFILE_NAME = global.InstallDir + printer + @"\current_setting.ini";
+                global.INIFILE_NAME = global.InstallDir + printer + @"\" + int_define.INIFILE_BASE;
                 status = true;
             }
             return status;

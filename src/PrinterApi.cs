@@ -152,8 +152,7 @@ namespace UpdSdk
 			bool result = false;
 			try
 			{
-				// Same name as int_define.SHARED_MEMORY_NAME; both must change together.
-				sm = SharedMemory.Open("PrinterStatusManagerSharedMemory", SharedMemoryAccessMode.Write);
+				sm = SharedMemory.Open(int_define.SHARED_MEMORY_NAME, SharedMemoryAccessMode.Write);
 			}
 			catch
 			{
@@ -183,7 +182,7 @@ namespace UpdSdk
 			bool result = false;
 			try
 			{
-				sm = SharedMemory.Open("PrinterStatusManagerSharedMemory", SharedMemoryAccessMode.Write);
+				sm = SharedMemory.Open(int_define.SHARED_MEMORY_NAME, SharedMemoryAccessMode.Write);
 			}
 			catch
 			{

@@ -63,10 +63,6 @@ namespace UpdSdk
         public const int PROC_READ_STOP = 2;
         public const int PROC_READ_CLOSE = 3;
 
-        /// <summary>
-        /// EnableLM and DisableLM pass this same name as a literal, so a change here must be made
-        /// there too.
-        /// </summary>
         public const string SHARED_MEMORY_NAME = "PrinterStatusManagerSharedMemory";
         /// <summary>
         /// 0x80 = 128 bytes.
