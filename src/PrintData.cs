@@ -7,7 +7,7 @@ using Microsoft.Win32;
 
 namespace UpdSdk
 {
-    #region ミューテックス
+    #region 共有メモリ
     public enum SharedMemoryAccessMode : uint
     {
         Write = 0x0002,
@@ -263,14 +263,12 @@ namespace UpdSdk
                 // Create a BinaryReader on the file.
                 BinaryReader br = new BinaryReader(fs);
                 Byte[] bytes = new Byte[fs.Length];
-                bool success = false;
                 // Convert.ToInt32 throws for files of 2 GB or more.
                 int nLength = Convert.ToInt32(fs.Length);
                 // Read contents of the file into the array.
                 bytes = br.ReadBytes(nLength);
                 // Send the bytes to the printer.
-                success = SendBytesToPrinter(szPrinterName, bytes, bytes.Length);
-                return success;
+                return SendBytesToPrinter(szPrinterName, bytes, bytes.Length);
             }
         }
 
