@@ -262,7 +262,7 @@ namespace UpdSdk
             {
                 // Create a BinaryReader on the file.
                 BinaryReader br = new BinaryReader(fs);
-                Byte[] bytes = new Byte[fs.Length];
+                Byte[] bytes;
                 // Convert.ToInt32 throws for files of 2 GB or more.
                 int nLength = Convert.ToInt32(fs.Length);
                 // Read contents of the file into the array.
